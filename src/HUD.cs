@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class HUD : MonoBehaviour {
+	public GameObject bg;
+}
