@@ -1288,7 +1288,7 @@ public class Intro : MonoBehaviour {
         if (last_level == null || lvl.number > last_level.number) {
           AppModel.Instance.levels_library.Add(lvl);
 
-          AreaVO ar = AppModel.Instance.areas_library[lvl.area];
+          AreaVO ar = AppModel.Instance.areas_library[lvl.area - 1];
           if (ar != null)
           {
             ar.levels_library.Add(lvl);
