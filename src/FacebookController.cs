@@ -110,9 +110,8 @@ public class FacebookController : MonoBehaviour
 				Dictionary<string, object> picture_data = picture["data"] as Dictionary<string, object>;
 
 				fr.photo_Path = picture_data["url"].ToString();
-				// Dictionary.Add throws if the id is already there, so running this a second time
-				// without resetting facebook_friends fails at the first repeated friend.
-				PlayerModel.Instance.facebook_friends.Add(fr.user_id, fr);
+				// A friend already there from an earlier load is replaced, so each friend is in once.
+				PlayerModel.Instance.facebook_friends[fr.user_id] = fr;
 
 				this.AddToFriendsIfNotExists(fr);
 			}
@@ -174,10 +173,8 @@ public class FacebookController : MonoBehaviour
 				Dictionary<string, object> picture_data = picture["data"] as Dictionary<string, object>;
 				fr.photo_Path = picture_data["url"].ToString();
 
-				// facebook_friends already holds the installed friends at this point, so an id
-				// that shows up in both lists throws here.
-				PlayerModel.Instance.facebook_friends.Add(fr.user_id, fr);
-				PlayerModel.Instance.random_friends.Add(fr.user_id, fr);
+				PlayerModel.Instance.facebook_friends[fr.user_id] = fr;
+				PlayerModel.Instance.random_friends[fr.user_id] = fr;
 			}
 			Debug.Log("total NOT installed friends = " + PlayerModel.Instance.random_friends.Count);
 		});
@@ -320,6 +317,11 @@ public class FacebookController : MonoBehaviour
 
 			PlayerModel.Instance.player.user_id = _userId;
 			PlayerModel.Instance.player.username = _firstName;
+			AppModel.Instance.user_type = "fb";
+			PlayerModel.Instance.fb_token = GetAccessToken();
+			PlayerPrefs.SetString("s_t_type"+AppConfig.Instance.app_version, "fb" );
+			PlayerPrefs.SetString("s_t_user_id"+AppConfig.Instance.app_version, _userId );
+			PlayerPrefs.SetString("s_t_first_name"+AppConfig.Instance.app_version, _firstName );
 
 			if (onUserAuthenticated != null)
 			{
