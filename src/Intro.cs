@@ -247,6 +247,12 @@ public class Intro : MonoBehaviour {
   
   private Vector3 oldMapPosition;
 
+  void Update() {
+    if (mapInited) {
+      UpdateSlices();
+    }
+  }
+
   private float lastMapTest;
   private float mapTestDelta = 0.5f;
   
@@ -646,7 +652,7 @@ public class Intro : MonoBehaviour {
       CreatePackLevels(workAreaNum, levels);
       // When current_level is outside the built range, the placeholder with the highest level id
       // becomes the centring target, so CreateMapNew does not wait forever.
-      if (createdCounter == 0 && _current_level_placeholder == null) {
+      if (workAreaNum == startAreaNum && _current_level_placeholder == null) {
         _current_level_placeholder = _max_level_placeholder;
       }
       yield return new WaitForEndOfFrame();
@@ -958,7 +964,7 @@ public class Intro : MonoBehaviour {
     GameObject go = null;
     if (cse != null)
     {
-      go = cse.clicked_game_object;
+      go = _coins_award.Remove(cse.clicked_game_object) ? cse.clicked_game_object : null;
     }
     else if (_coins_award.Count > 0)
     {
@@ -1084,7 +1090,7 @@ public class Intro : MonoBehaviour {
     GameObject go = null;
     if (cse != null)
     {
-      go = cse.clicked_game_object;
+      go = _cash_award.Remove(cse.clicked_game_object) ? cse.clicked_game_object : null;
     }
     else if (_cash_award.Count > 0)
     {
