@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Opens the world map of the saved player, refreshes the lives from the gateway and runs the
+/// Opens the world map of a new player, refreshes the lives from the gateway and runs the
 /// frames until the map has settled.
 /// </summary>
 public static class Program {

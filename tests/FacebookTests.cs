@@ -90,10 +90,15 @@ public class FacebookTests : Scene {
 		fb.PostFriendPassed("12", "200");
 		fb.ShowInviteFriends();
 		fb.InviteGivenFriend("200");
-		fb.SendGift("200,300", AppConfig.Instance.GIFT_LIFE);
-		fb.SendGift("200", "gold");
 		Assert.Contains("share dialog: https://apps.facebook.com/solitairetales/ \"Catch up - I just passed you in level 12\"", Log);
 		Assert.Equal(3, Log.Split("share dialog: https://apps.facebook.com/solitairetales/ \"").Length - 1);
+	}
+
+	[Fact]
+	public void GiftsAreSentToEachRecipientWithTheirObjectId() {
+		LogIn();
+		fb.SendGift("200,300", AppConfig.Instance.GIFT_LIFE);
+		fb.SendGift("200", "gold");
 		Assert.Contains("game request dialog to 200,300: object id '828279687248306', data {\"data\": {\"gift\": \"life\", \"qty\": 1 } }", Log);
 		Assert.Contains("game request dialog to 200: object id ''", Log);
 	}

@@ -60,7 +60,7 @@ public class Gateway {
 				AmfBody body = reader.ReadBody();
 				writer.Write(new AmfBody { Target = body.Response + "/onResult", Response = "null", Content = Result(body) });
 			}
-		} catch (Exception e) when (e is KeyNotFoundException || e is IOException) {
+		} catch (Exception) {
 			context.Response.StatusCode = 404;
 			context.Response.Close();
 			return;
