@@ -98,9 +98,7 @@ public class AMFRequest : IRequest {
 		// The counter is static and shared by every request, so each call gets its own "/N"
 		// response slot; it advances only after the message has been written.
 		_current++;
-		// GetBuffer returns the whole backing array, which can be longer than what was written, so
-		// the payload may end with unused zero bytes past the real message.
-		byte[] bytes = stream.GetBuffer();
+		byte[] bytes = stream.ToArray();
 		stream.Close();
 		return bytes;
 	}

@@ -663,7 +663,7 @@ public class Intro : MonoBehaviour {
     
     // Levels beyond max_level are not built, except where a friend is, and those show as disabled
     // placeholders with the friend's photo.
-    for (int n = PlayerModel.Instance.player.max_level + 1; n < levels["levels"].list.Count; n++) {
+    for (int n = PlayerModel.Instance.player.max_level + 1; n <= levels["levels"].list.Count; n++) {
       if (PlayerModel.Instance.friendsToLevels.ContainsKey(n)) {
         string photo_path = PlayerModel.Instance.friendsToLevels[n].photo_Path;
         GameObject level_ph = NGUITools.AddChild(levelsContainer.gameObject, levelPlaceHolder_pf);

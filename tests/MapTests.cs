@@ -136,12 +136,15 @@ public class MapTests : Scene {
 		UserVO ann = new UserVO { photo_Path = "ann.png" }, bob = new UserVO { photo_Path = "bob.png" };
 		PlayerModel.Instance.friendsToLevels[3] = ann;
 		PlayerModel.Instance.friendsToLevels[14] = bob;
+		PlayerModel.Instance.friendsToLevels[78] = new UserVO { photo_Path = "cat.png" };
 		Player.max_level = 13;
 		Intro intro = OpenMap();
 		Assert.Same(ann, Levels(intro)[3].photo_user);
 		LevelPlaceholder friend = Field<Dictionary<int, LevelPlaceholder>>(intro, "_levelsFriends")[14];
 		Assert.Equal(("disabled", "bob.png"), (friend.look, friend.photo_path));
 		Assert.Equal(LevelPosition(intro, 150, 4840), friend.tr.localPosition);
+		LevelPlaceholder last = Field<Dictionary<int, LevelPlaceholder>>(intro, "_levelsFriends")[78];
+		Assert.Equal(("disabled", "cat.png", LevelPosition(intro, 150, 9960)), (last.look, last.photo_path, last.tr.localPosition));
 
 		Player.stars[12] = 3;
 		StartGateway();

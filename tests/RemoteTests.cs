@@ -20,11 +20,20 @@ public class RemoteTests : Scene {
 	[Fact]
 	public void ServiceCallIsEncodedWithTheHeaderAndANewResponseSlot() {
 		AMFRequest.addGlobalHeader("Credentials", false, "abc");
-		AMFResponse first = Read(Request().parsePostData());
+		byte[] posted = Request().parsePostData();
+		AMFResponse first = Read(posted);
 		Assert.Equal(3, first.version);
 		AmfHeader header = Assert.Single(first.headers);
 		Assert.Equal(("Credentials", false, (object)"abc"), (header.Name, header.Required, header.Value));
 		Assert.Equal("LiveService.getLives", Assert.Single(first.bodies).Target);
+		MemoryStream message = new MemoryStream();
+		AmfWriter writer = new AmfWriter(message);
+		writer.WriteInt16(3);
+		writer.WriteInt16(1);
+		writer.Write(header);
+		writer.WriteInt16(1);
+		writer.Write(first.body);
+		Assert.Equal(message.ToArray(), posted);
 		Assert.Equal(new List<object> { 7 }, ((Amf3Array)first.body.Content).DenseArray);
 		int n = int.Parse(first.body.Response.Substring(1));
 
