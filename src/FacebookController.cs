@@ -308,9 +308,7 @@ public class FacebookController : MonoBehaviour
 				return;
 			}
 
-			// The id comes from a decode pass over the result, while the first name is read
-			// straight from the typed result.
-			_userId = Json.decodeObject<FacebookMeResult>(result, null).id;
+			_userId = result.id;
 			_firstName = result.first_name;
 
 			Debug.Log("[FacebookController] [RequestMyData] set _userId to [" + _userId + "] " + _firstName);
