@@ -269,6 +269,12 @@ public class Intro : MonoBehaviour {
           if (Mathf.Abs(currentMapSlice - n) > 2) {
             if (_map_backgrounds.ContainsKey(n)) {
               if (_map_backgrounds[n] != null) {
+                // Slice 1 is the shipped resource; the others were loaded from storage and go with
+                // their material.
+                if (n != 1) {
+                  Destroy(_map_backgrounds[n].material.mainTexture);
+                }
+                Destroy(_map_backgrounds[n].material);
                 Destroy(_map_backgrounds[n].gameObject);
               }
               _map_backgrounds.Remove(n);
@@ -368,11 +374,14 @@ public class Intro : MonoBehaviour {
       Debug.LogWarning("[Intro] [GetMapBackground] Error. Cannot load map background from persistent data by link [" + persistent_path + "]");
     }
     else {
-      // This placeholder texture is replaced on the next line by the texture loaded through WWW
-      // from the local file.
+      // This placeholder texture is destroyed and replaced by the texture loaded through WWW from
+      // the local file, once the load is done.
       new_texture = new Texture2D(256,256,TextureFormat.DXT1,false);
       WWW map_background_web = new WWW("file://" + persistent_path);
+      while (!map_background_web.isDone) { }
+      Destroy(new_texture);
       new_texture = map_background_web.textureNonReadable;
+      map_background_web.Dispose();
     }
     return new_texture;
   }
@@ -540,7 +549,10 @@ public class Intro : MonoBehaviour {
       // placeholder is created for the new max level.
       if (levelNum == PlayerModel.Instance.player.max_level - 1)
       {
-        _levels[levelNum].LookNormal();
+        // The old max level's area may not be built when the current level is far below it.
+        if (_levels.ContainsKey(levelNum)) {
+          _levels[levelNum].LookNormal();
+        }
       }
       else if (levelNum == PlayerModel.Instance.player.max_level)
       {

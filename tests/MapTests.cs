@@ -61,6 +61,11 @@ public class MapTests : Scene {
 		Assert.All(backgrounds.Values, slice => Assert.Equal(944, slice.material.mainTexture.height));
 		Assert.False(slice1);
 		Assert.True(Levels(intro).ContainsKey(78));
+
+		UITexture slice6 = backgrounds[6];
+		intro.transform.localPosition += new Vector3(0, 3 * intro.map_tex_height, 0);
+		Engine.RunFrames(1f);
+		Assert.False(slice6.material.mainTexture || slice6.material);
 	}
 
 	[Fact]
@@ -102,8 +107,11 @@ public class MapTests : Scene {
 		List<GameObject> cash = Field<List<GameObject>>(intro, "_cash_award");
 		Assert.Equal((3, 2), (coins.Count, cash.Count));
 
-		coins[0].SendMessage("OnClick");
-		cash[0].SendMessage("OnClick");
+		GameObject coin = coins[0], note = cash[0];
+		coin.SendMessage("OnClick");
+		coin.SendMessage("OnClick");
+		note.SendMessage("OnClick");
+		note.SendMessage("OnClick");
 		Engine.RunFrames(1.1f);
 		Assert.Equal((15, 1), (Player.coins, Player.cash));
 		Engine.RunFrames(6f);

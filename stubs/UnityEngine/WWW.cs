@@ -43,6 +43,10 @@ namespace UnityEngine {
 		public Texture2D textureNonReadable {
 			get { return bytes == null ? null : Texture2D.FromBytes(bytes); }
 		}
+
+		public void Dispose() {
+			bytes = null;
+		}
 	}
 
 	public class WWWForm {
