@@ -133,10 +133,10 @@ namespace Prime31 {
 	public static class Json {
 		static JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true };
 
-		/// <summary>Maps decoded JSON (dictionaries and lists) onto T; any other object has no keys to map.</summary>
+		/// <summary>Maps a decoded JSON object (a dictionary) onto T; any other object has no keys to map.</summary>
 		public static T decodeObject<T>(object jsonObject, string rootElement) {
 			if (rootElement != null) jsonObject = ((Dictionary<string, object>)jsonObject)[rootElement];
-			if (!(jsonObject is Dictionary<string, object> || jsonObject is List<object>)) jsonObject = new Dictionary<string, object>();
+			if (!(jsonObject is Dictionary<string, object>)) jsonObject = new Dictionary<string, object>();
 			return JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(jsonObject, options), options);
 		}
 
