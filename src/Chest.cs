@@ -6,7 +6,7 @@ public class Chest : MonoBehaviour {
 	public bool unlocked;
 	public bool opened;
 
-	public void Descripion(int needed_stars) {
+	public void Description(int needed_stars) {
 		stars = needed_stars;
 	}
 

@@ -233,7 +233,7 @@ public class Intro : MonoBehaviour {
     // UpdateSlices loads the real textures later, on demand.
     for (int num = 1; num <= _parts_quantity; num++) {
       if (num != currentBackgroundNum) {
-        if (GetMapBackgroudFake(num)) {
+        if (HasMapBackground(num)) {
            AddMapBackgroundFake(num);
          }
         else {
@@ -310,7 +310,7 @@ public class Intro : MonoBehaviour {
     return slice + 1;
   }
   
-  private bool GetMapBackgroudFake(int pic_id) {
+  private bool HasMapBackground(int pic_id) {
     // Slice 1 ships in Resources, so it always counts as present; the other slices must already be
     // in persistent storage.
     if (pic_id == 1) {
@@ -846,7 +846,7 @@ public class Intro : MonoBehaviour {
         position.z = -1;
         tp.transform.localPosition = position;
         Chest chestCom = tp.GetComponent<Chest>();
-        chestCom.Descripion(AppConfig.Instance.TREASURES[num - 1].stars);
+        chestCom.Description(AppConfig.Instance.TREASURES[num - 1].stars);
         chestCom.Unlock();
         
         if (PlayerModel.Instance.player.overall_stars >= AppConfig.Instance.TREASURES[num - 1].stars)
@@ -861,7 +861,7 @@ public class Intro : MonoBehaviour {
           // first match is played.
           if (treasure.stars - 3 <= PlayerModel.Instance.player.overall_stars && treasure.stars + 3 >= PlayerModel.Instance.player.overall_stars)
           {
-            StartCoroutine(ThrowTreasue(chestCom, treasure));
+            StartCoroutine(ThrowTreasure(chestCom, treasure));
             break;
           }
         }
@@ -880,7 +880,7 @@ public class Intro : MonoBehaviour {
   }
 
 
-  IEnumerator ThrowTreasue(Chest chest, TreasureVO treasure) {
+  IEnumerator ThrowTreasure(Chest chest, TreasureVO treasure) {
     yield return new WaitForSeconds(1f);
     if (_pop_ups_controller_cs.Audio_Source) {
       _pop_ups_controller_cs.Audio_Source.PlayOneShot(AppConfig.Instance.GetClipByName("chest"));
@@ -1008,23 +1008,23 @@ public class Intro : MonoBehaviour {
         tw.method = UITweener.Method.EaseIn;
         tw.from = from;
         tw.to = to;
-        tw.onFinished += this.OnCollecCoinstFinish;
+        tw.onFinished += this.OnCollectCoinsFinish;
         tw.Reset();
         tw.enabled = true;
       }
       else
       {
-        OnCollecCoinstFinish(null);
+        OnCollectCoinsFinish(null);
       }
     }
   }
 
-  void OnCollecCoinstFinish(UITweener tween)
+  void OnCollectCoinsFinish(UITweener tween)
   {
     if (tween != null)
     {
-      tween.onFinished -= this.OnCollecCoinstFinish;
-      // Each collected coin object is credited with 15, matching the bundle size in ThrowTreasue.
+      tween.onFinished -= this.OnCollectCoinsFinish;
+      // Each collected coin object is credited with 15, matching the bundle size in ThrowTreasure.
       PlayerModel.Instance.player.coins += 15;
       PlayerModel.Instance.Updated();
     }
@@ -1275,7 +1275,7 @@ public class Intro : MonoBehaviour {
       _pop_ups_controller_cs.Audio_Source.PlayOneShot(AppConfig.Instance.GetClipByName("locationUnlock"));
     }
     request.successHandler += OnClaimAreaSuccess;
-    request.failHandler += OnClaimAreFail;
+    request.failHandler += OnClaimAreaFail;
     _remote_manager.Call(request);
   }
 
@@ -1326,7 +1326,7 @@ public class Intro : MonoBehaviour {
     Panels();
   }
 
-  void OnClaimAreFail(object data) {
+  void OnClaimAreaFail(object data) {
     AppConfig.Instance.popupsController.ShowPanel("connection_problem");
   }
 
