@@ -49,10 +49,10 @@ public class AppModel : Model<AppModel> {
 			lvl.number = (int)level["num"].n;
 			lvl.area = (lvl.number + 12) / 13;
 			if (lvl.area > _areas_library.Count) {
-				AreaVO ar = new AreaVO();
-				ar.number = lvl.area;
-				ar.owned = lvl.area <= maxArea;
-				_areas_library.Add(ar);
+				AreaVO area = new AreaVO();
+				area.number = lvl.area;
+				area.owned = lvl.area <= maxArea;
+				_areas_library.Add(area);
 			}
 			if (_areas_library[lvl.area - 1].owned) {
 				_areas_library[lvl.area - 1].levels_library.Add(lvl);

@@ -708,10 +708,10 @@ public class Intro : MonoBehaviour {
     // one.
     pack.transform.localPosition = new Vector3(Screen.width*2, 0, 0);
     PlaceholdersPackManager ppm = pack.GetComponent<PlaceholdersPackManager>();
-    int _levelPlaceholderCounter = 0;
+    int levelPlaceholderCounter = 0;
     for (int levelNum = startLevel; levelNum <= finishLevel; levelNum++) {
       // Assumes the pack prefab holds at least 13 placeholders.
-      LevelPlaceholder placeholder = ppm.levels[_levelPlaceholderCounter];
+      LevelPlaceholder placeholder = ppm.levels[levelPlaceholderCounter];
       placeholder.tr.parent = levelsContainer;
       if (levels["levels"].list.Count > levelNum - 1) {
         JSONObject level = (JSONObject)levels["levels"].list[levelNum - 1];
@@ -776,7 +776,7 @@ public class Intro : MonoBehaviour {
       else if (_max_level_placeholder.level_id < placeholder.level_id) {
         _max_level_placeholder = placeholder;
       }
-      _levelPlaceholderCounter++;
+      levelPlaceholderCounter++;
     }
   }
 
@@ -800,18 +800,18 @@ public class Intro : MonoBehaviour {
       {
         break;
       }
-      AreaVO ar = AppModel.Instance.areas_library[num - 1];
-      if (ar.owned)
+      AreaVO area = AppModel.Instance.areas_library[num - 1];
+      if (area.owned)
       {
-        AreaVO ar2 = null;
+        AreaVO nextArea = null;
         if (AppModel.Instance.areas_library.Count > num)
         {
-          ar2 = AppModel.Instance.areas_library[num];
+          nextArea = AppModel.Instance.areas_library[num];
         }
 
         bool nextAreaAlreadyUnlocked = false;
 
-        if (ar2 != null && ar2.owned)
+        if (nextArea != null && nextArea.owned)
         {
           nextAreaAlreadyUnlocked = true;
         }
@@ -822,7 +822,7 @@ public class Intro : MonoBehaviour {
 
         // Claims the next area on its own only when the max level is the last level of an owned
         // area, it has at least one star, and the next area is not owned yet.
-        if (ar.levels_library.Count > 0 && PlayerModel.Instance.player.max_level == ar.levels_library[ar.levels_library.Count - 1].number && PlayerModel.Instance.player.stars.ContainsKey(PlayerModel.Instance.player.max_level - 1) && PlayerModel.Instance.player.stars[PlayerModel.Instance.player.max_level - 1] > 0 && !nextAreaAlreadyUnlocked)
+        if (area.levels_library.Count > 0 && PlayerModel.Instance.player.max_level == area.levels_library[area.levels_library.Count - 1].number && PlayerModel.Instance.player.stars.ContainsKey(PlayerModel.Instance.player.max_level - 1) && PlayerModel.Instance.player.stars[PlayerModel.Instance.player.max_level - 1] > 0 && !nextAreaAlreadyUnlocked)
         {
           ClaimArea(null);
         }
@@ -841,11 +841,11 @@ public class Intro : MonoBehaviour {
       // A chest is shown only when a treasure entry exists for it and its area is owned.
       if (num <= AppConfig.Instance.TREASURES.Count && AppModel.Instance.areas_library[num-1].owned)
       {
-        GameObject tp = NGUITools.AddChild(levelsContainer.gameObject, chest_pf);
+        GameObject chestObject = NGUITools.AddChild(levelsContainer.gameObject, chest_pf);
         Vector3 position = new Vector3((float)chest["x"].n, (float)chest["y"].n, 0) * mapMulty;
         position.z = -1;
-        tp.transform.localPosition = position;
-        Chest chestCom = tp.GetComponent<Chest>();
+        chestObject.transform.localPosition = position;
+        Chest chestCom = chestObject.GetComponent<Chest>();
         chestCom.Description(AppConfig.Instance.TREASURES[num - 1].stars);
         chestCom.Unlock();
         
@@ -905,11 +905,11 @@ public class Intro : MonoBehaviour {
 
   void ThrowCoins(int coins, Vector3 point, bool spent = true)
   {
-    GameObject ready = NGUITools.AddChild(levelsContainer.gameObject, coin_pf);
-    _coins_award.Add(ready);
-    ready.transform.localPosition = point;
+    GameObject award = NGUITools.AddChild(levelsContainer.gameObject, coin_pf);
+    _coins_award.Add(award);
+    award.transform.localPosition = point;
     Vector3 to = new Vector3(UnityEngine.Random.Range(point.x + 40, point.x + 60), UnityEngine.Random.Range(point.y + 20, point.y + 40), 0);
-    TweenPosition tw = ready.GetComponent<TweenPosition>();
+    TweenPosition tw = award.GetComponent<TweenPosition>();
     if (tw != null)
     {
       tw.duration = 0.1f;
@@ -930,16 +930,16 @@ public class Intro : MonoBehaviour {
   void OnThrowCoinFinished(UITweener tween)
   {
     TweenPosition tw = tween.gameObject.GetComponent<TweenPosition>();
-    Vector3 to = tw.gameObject.transform.localPosition;
-    Vector3 from = new Vector3(UnityEngine.Random.Range(to.x + 40, to.x + 60), UnityEngine.Random.Range(to.y - 20, to.y - 40), 0);
+    Vector3 from = tw.gameObject.transform.localPosition;
+    Vector3 to = new Vector3(UnityEngine.Random.Range(from.x + 40, from.x + 60), UnityEngine.Random.Range(from.y - 20, from.y - 40), 0);
     if (tw != null)
     {
       tween.onFinished -= this.OnThrowCoinFinished;
       tw.duration = 0.1f;
       tw.delay = 0.0f;
       tw.method = UITweener.Method.EaseIn;
-      tw.from = to;
-      tw.to = from;
+      tw.from = from;
+      tw.to = to;
       tw.onFinished += this.OnThrowCoinOut;
       tw.Reset();
       tw.enabled = true;
@@ -1032,11 +1032,11 @@ public class Intro : MonoBehaviour {
 
   void ThrowCash(int cash, Vector3 point, bool spent = true)
   {
-    GameObject ready = NGUITools.AddChild(base.gameObject, cash_pf);
-    _cash_award.Add(ready);
-    ready.transform.localPosition = point;
+    GameObject award = NGUITools.AddChild(base.gameObject, cash_pf);
+    _cash_award.Add(award);
+    award.transform.localPosition = point;
     Vector3 to = new Vector3(UnityEngine.Random.Range(point.x + 40, point.x + 60), UnityEngine.Random.Range(point.y + 20, point.y + 40), 0);
-    TweenPosition tw = ready.GetComponent<TweenPosition>();
+    TweenPosition tw = award.GetComponent<TweenPosition>();
     if (tw != null)
     {
       tw.duration = 0.1f;
@@ -1057,16 +1057,16 @@ public class Intro : MonoBehaviour {
   void OnThrowCashIn(UITweener tween)
   {
     TweenPosition tw = tween.gameObject.GetComponent<TweenPosition>();
-    Vector3 to = tw.gameObject.transform.localPosition;
-    Vector3 from = new Vector3(UnityEngine.Random.Range(to.x + 40, to.x + 60), UnityEngine.Random.Range(to.y - 20, to.y - 40), 0);
+    Vector3 from = tw.gameObject.transform.localPosition;
+    Vector3 to = new Vector3(UnityEngine.Random.Range(from.x + 40, from.x + 60), UnityEngine.Random.Range(from.y - 20, from.y - 40), 0);
     if (tw != null)
     {
       tween.onFinished -= this.OnThrowCashIn;
       tw.duration = 0.1f;
       tw.delay = 0.0f;
       tw.method = UITweener.Method.EaseIn;
-      tw.from = to;
-      tw.to = from;
+      tw.from = from;
+      tw.to = to;
       tw.onFinished += this.OnThrowCashOut;
       tw.Reset();
       tw.enabled = true;
@@ -1235,13 +1235,13 @@ public class Intro : MonoBehaviour {
     // update last level area 
     LevelVO lvl = AppModel.Instance.levels_library[PlayerModel.Instance.player.max_level - 1];
 
-    AreaVO ar = null;
+    AreaVO nextArea = null;
     // A claim is blocked by the level batching cap (13 levels per area) or when there is no next
     // area; the "more levels" sign is shown instead.
     if ((AppConfig.Instance.LEVEL_BATCHING_MAX == 0 || AppConfig.Instance.LEVEL_BATCHING_MAX / 13 > lvl.area) && AppModel.Instance.areas_library.Count > lvl.area) {
       // The area index is taken as lvl.area, which is the next area when areas_library is indexed
       // from zero.
-      ar = AppModel.Instance.areas_library[lvl.area];
+      nextArea = AppModel.Instance.areas_library[lvl.area];
     } else {
       _pop_ups_controller_cs.ShowPanel("simple_message");
       TextAsset jsonLevelFile = Resources.Load("levels") as TextAsset;
@@ -1264,7 +1264,7 @@ public class Intro : MonoBehaviour {
 
 
     Amf.Amf3Array parameters = new Amf.Amf3Array();
-    (parameters.DenseArray).Add(ar.number);
+    (parameters.DenseArray).Add(nextArea.number);
 
     AMFRequest request = new AMFRequest(
       AppConfig.Instance.STORE_SERVICE,
@@ -1306,10 +1306,10 @@ public class Intro : MonoBehaviour {
         if (last_level == null || lvl.number > last_level.number) {
           AppModel.Instance.levels_library.Add(lvl);
 
-          AreaVO ar = AppModel.Instance.areas_library[lvl.area - 1];
-          if (ar != null)
+          AreaVO area = AppModel.Instance.areas_library[lvl.area - 1];
+          if (area != null)
           {
-            ar.levels_library.Add(lvl);
+            area.levels_library.Add(lvl);
           }
         }
       }
