@@ -90,9 +90,9 @@ public class AMFRequest : IRequest {
 		// Layout is version, header count 1, the header, body count 1, the body; the reader
 		// expects this exact order.
 		writer.WriteInt16((short)_type);
-		writer.WriteInt16((short)1);
+		writer.WriteInt16(1);
 		writer.Write(header);
-		writer.WriteInt16((short)1);
+		writer.WriteInt16(1);
 		writer.Write(body);
 
 		// The counter is static and shared by every request, so each call gets its own "/N"

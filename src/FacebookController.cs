@@ -548,7 +548,7 @@ public class FacebookController : MonoBehaviour
 			Dictionary<string, object> to = requestInfo["to"] as Dictionary<string, object>;
 			// Requests meant for another user are skipped, as is anything that arrives before the
 			// player id is set.
-			if((string)to["id"].ToString() != PlayerModel.Instance.player.user_id) {
+			if(to["id"].ToString() != PlayerModel.Instance.player.user_id) {
 				continue;
 			}
 			
@@ -557,14 +557,14 @@ public class FacebookController : MonoBehaviour
 				continue;
 			}
 			
-			string s = (string)requestInfo ["data"].ToString ();
+			string s = requestInfo ["data"].ToString ();
 			SimpleJSON.JSONNode giftdata = SimpleJSON.JSON.Parse(s);
 			
 			GiftVO gift = new GiftVO ();
 			
 			Dictionary<string,object> from = requestInfo["from"] as Dictionary<string, object>;
-			string user_id = (string)from["id"].ToString();
-			string user_name = (string)from["name"].ToString();
+			string user_id = from["id"].ToString();
+			string user_name = from["name"].ToString();
 			
 			UserVO friend = PlayerModel.Instance.GetUser(user_id);
 

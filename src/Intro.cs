@@ -557,7 +557,7 @@ public class Intro : MonoBehaviour {
       else if (levelNum == PlayerModel.Instance.player.max_level)
       {
         GameObject level_ph = NGUITools.AddChild(levelsContainer.gameObject, levelPlaceHolder_pf);
-        Vector3 position = new Vector3((float)level["x"].n, (float)level["y"].n, 0) * mapMulty;
+        Vector3 position = new Vector3(level["x"].n, level["y"].n, 0) * mapMulty;
         position.z = -1;
         level_ph.transform.localPosition = position;
         LevelPlaceholder placeholder = level_ph.GetComponent<LevelPlaceholder>();
@@ -684,8 +684,8 @@ public class Intro : MonoBehaviour {
           _levelsFriends[n] = placeholder;
         }
         // Level numbers are 1-based and list indices are 0-based.
-        JSONObject level = (JSONObject)levels["levels"].list[n-1];
-        Vector3 position = new Vector3((float)level["x"].n, (float)level["y"].n, 0) * mapMulty;
+        JSONObject level = levels["levels"].list[n-1];
+        Vector3 position = new Vector3(level["x"].n, level["y"].n, 0) * mapMulty;
         position.z = -1;
         level_ph.transform.parent = levelsContainer;
         level_ph.transform.localPosition = position;
@@ -714,8 +714,8 @@ public class Intro : MonoBehaviour {
       LevelPlaceholder placeholder = ppm.levels[levelPlaceholderCounter];
       placeholder.tr.parent = levelsContainer;
       if (levels["levels"].list.Count > levelNum - 1) {
-        JSONObject level = (JSONObject)levels["levels"].list[levelNum - 1];
-        Vector3 position = new Vector3((float)level["x"].n, (float)level["y"].n, 0) * mapMulty;
+        JSONObject level = levels["levels"].list[levelNum - 1];
+        Vector3 position = new Vector3(level["x"].n, level["y"].n, 0) * mapMulty;
         position.z = -1;
         placeholder.tr.localPosition = position;
       }
@@ -736,8 +736,8 @@ public class Intro : MonoBehaviour {
           // When the level cap is reached, a sign above the last level says that more levels are
           // coming.
           if (AppConfig.Instance.LEVEL_BATCHING_MAX > 0 && AppConfig.Instance.LEVEL_BATCHING_MAX == PlayerModel.Instance.player.max_level) {
-            JSONObject level = (JSONObject)levels["levels"].list[levelNum - 1];
-            Vector3 position = new Vector3((float)level["x"].n, (float)level["y"].n, 0) * mapMulty;
+            JSONObject level = levels["levels"].list[levelNum - 1];
+            Vector3 position = new Vector3(level["x"].n, level["y"].n, 0) * mapMulty;
             position.z = -1;
             NGUITools.SetActive(moreLevelsSign, true);
             moreLevelsSign.transform.localPosition = position + new Vector3(0, 150.0f, 0) * mapMulty;
@@ -842,7 +842,7 @@ public class Intro : MonoBehaviour {
       if (num <= AppConfig.Instance.TREASURES.Count && AppModel.Instance.areas_library[num-1].owned)
       {
         GameObject chestObject = NGUITools.AddChild(levelsContainer.gameObject, chest_pf);
-        Vector3 position = new Vector3((float)chest["x"].n, (float)chest["y"].n, 0) * mapMulty;
+        Vector3 position = new Vector3(chest["x"].n, chest["y"].n, 0) * mapMulty;
         position.z = -1;
         chestObject.transform.localPosition = position;
         Chest chestCom = chestObject.GetComponent<Chest>();
@@ -992,11 +992,11 @@ public class Intro : MonoBehaviour {
       Vector3 from = tw.gameObject.transform.localPosition;
       float x =
         (from.x -
-         ((float)Screen.width * 0.5f * AppConfig.Instance.pixelSize)
+         (Screen.width * 0.5f * AppConfig.Instance.pixelSize)
         );
       float y =
         (from.y +
-         ((float)Screen.height * 0.5f * AppConfig.Instance.pixelSize)
+         (Screen.height * 0.5f * AppConfig.Instance.pixelSize)
          );
       Vector3 to = new Vector3(x, y, 0);
 
@@ -1246,8 +1246,8 @@ public class Intro : MonoBehaviour {
       _pop_ups_controller_cs.ShowPanel("simple_message");
       TextAsset jsonLevelFile = Resources.Load("levels") as TextAsset;
       JSONObject levels = new JSONObject(jsonLevelFile.text);
-      JSONObject level = (JSONObject)levels["levels"].list[PlayerModel.Instance.player.max_level - 1];
-      Vector3 position = new Vector3((float)level["x"].n, (float)level["y"].n, 0) * mapMulty;
+      JSONObject level = levels["levels"].list[PlayerModel.Instance.player.max_level - 1];
+      Vector3 position = new Vector3(level["x"].n, level["y"].n, 0) * mapMulty;
       position.z = -1;
       NGUITools.SetActive(moreLevelsSign, true);
       moreLevelsSign.transform.localPosition = position + new Vector3(0, 150.0f, 0) * mapMulty;
@@ -1264,7 +1264,7 @@ public class Intro : MonoBehaviour {
 
 
     Amf.Amf3Array parameters = new Amf.Amf3Array();
-    (parameters.DenseArray).Add(nextArea.number);
+    parameters.DenseArray.Add(nextArea.number);
 
     AMFRequest request = new AMFRequest(
       AppConfig.Instance.STORE_SERVICE,
@@ -1289,7 +1289,7 @@ public class Intro : MonoBehaviour {
     {
       object content = ((AMFResponse)data).body.Content;
       Amf.Amf3Array nextLevels = (Amf.Amf3Array)Amf.Resolver.Resolve(content, new string[] { "nextAreaLevels" });
-      int count = (nextLevels.DenseArray).Count;
+      int count = nextLevels.DenseArray.Count;
       LevelVO lvl = null;
       LevelVO last_level = null;
       if (AppModel.Instance.levels_library.Count > 0) {
