@@ -99,12 +99,10 @@ public class FacebookController : MonoBehaviour
 			{
 				Dictionary<string, object> entry = data[i] as Dictionary<string, object>;
 
-				string fb_id = entry["id"].ToString();
-				string entry_name = entry["name"].ToString();
 				UserVO fr = new UserVO();
 				fr.is_friend = true;
-				fr.user_id = fb_id;
-				fr.username = entry_name;
+				fr.user_id = entry["id"].ToString();
+				fr.username = entry["name"].ToString();
 
 				Dictionary<string, object> picture = entry["picture"] as Dictionary<string, object>;
 				Dictionary<string, object> picture_data = picture["data"] as Dictionary<string, object>;
@@ -273,18 +271,12 @@ public class FacebookController : MonoBehaviour
 		PlayerPrefs.SetString("s_t_user_id"+AppConfig.Instance.app_version, string.Empty );
 		PlayerPrefs.SetString("s_t_first_name"+AppConfig.Instance.app_version, string.Empty );
 		
-		GameObject conf = GameObject.Find("AppConfig");
-		GameObject.Destroy(conf);
-		GameObject app = GameObject.Find("AppModel");
-		GameObject.Destroy(app);
-		GameObject chrono = GameObject.Find("ChronoModel");
-		GameObject.Destroy(chrono);
-		GameObject level = GameObject.Find("LevelModel");
-		GameObject.Destroy(level);
-		GameObject player = GameObject.Find("PlayerModel");
-		GameObject.Destroy(player);
-		GameObject text = GameObject.Find("TextUtil");
-		GameObject.Destroy(text);
+		GameObject.Destroy(GameObject.Find("AppConfig"));
+		GameObject.Destroy(GameObject.Find("AppModel"));
+		GameObject.Destroy(GameObject.Find("ChronoModel"));
+		GameObject.Destroy(GameObject.Find("LevelModel"));
+		GameObject.Destroy(GameObject.Find("PlayerModel"));
+		GameObject.Destroy(GameObject.Find("TextUtil"));
 		
 		Application.LoadLevel("Start");
 	}
@@ -557,8 +549,7 @@ public class FacebookController : MonoBehaviour
 				continue;
 			}
 			
-			string s = requestInfo ["data"].ToString ();
-			SimpleJSON.JSONNode giftdata = SimpleJSON.JSON.Parse(s);
+			SimpleJSON.JSONNode giftdata = SimpleJSON.JSON.Parse(requestInfo ["data"].ToString ());
 			
 			GiftVO gift = new GiftVO ();
 			

@@ -212,27 +212,12 @@ public class Intro : MonoBehaviour {
     tr.localPosition = center_point;
     Debug.LogWarning("go to center_point = " + center_point);
     
-    
-    float currentBackgroundPosition = ((selectedBackgroundNum - 1) * map_tex_height) + mapPositionCorrector;
-    if (selectedBackgroundNum > 1) {
-      // Each slice after the second is shifted down one more unit, so neighbouring slices overlap
-      // by one pixel and no seam shows. AddMapBackground uses the same shift, and the two must
-      // stay in step.
-      currentBackgroundPosition -= (selectedBackgroundNum - 2);
-    }
-    
-    int direction = 1;
-    if (placeHolderPosition.y < currentBackgroundPosition) {
-      direction = -1;
-    }
-    
     yield return new WaitForEndOfFrame();
      
-    int currentBackgroundNum = selectedBackgroundNum;
     // Only measures the other slices (loaded height, missing height) and creates no widgets;
     // UpdateSlices loads the real textures later, on demand.
     for (int num = 1; num <= _parts_quantity; num++) {
-      if (num != currentBackgroundNum) {
+      if (num != selectedBackgroundNum) {
         if (HasMapBackground(num)) {
            AddMapBackgroundFake(num);
          }
@@ -495,7 +480,6 @@ public class Intro : MonoBehaviour {
         _map_backgrounds.Remove(num);
       }
       _map_backgrounds.Add(num, newMap);
-      float py = transform.localPosition.y;
       if (addGlobalSize) {
         mapHeightReal += (heightUI - 1);
       }
@@ -536,14 +520,6 @@ public class Intro : MonoBehaviour {
     foreach (JSONObject level in levels["levels"].list)
     {
       int levelNum = (int)level["num"].n;
-
-      // Area numbers are 1-based, with 13 levels per area and rounding up. Example: level 13 is
-      // area 1 and level 14 is area 2.
-      int area = levelNum / 13;
-      if (area * 13 != levelNum)
-      {
-        area += 1;
-      }
 
       // After an area claim has raised max_level, the old max level stops looking new and a fresh
       // placeholder is created for the new max level.
@@ -658,9 +634,8 @@ public class Intro : MonoBehaviour {
     
     levelsAddedBottom = startAreaNum;
     levelsAddedTop = endAreaNum;
-    int createdCounter = 0;
     // Builds from the top area down, one area per frame.
-    for (int workAreaNum = endAreaNum; workAreaNum >= startAreaNum; createdCounter++, workAreaNum--) {
+    for (int workAreaNum = endAreaNum; workAreaNum >= startAreaNum; workAreaNum--) {
       CreatePackLevels(workAreaNum, levels);
       // When current_level is outside the built range, the placeholder with the highest level id
       // becomes the centring target, so CreateMapNew does not wait forever.
@@ -985,8 +960,6 @@ public class Intro : MonoBehaviour {
     }
     if (go != null)
     {
-      HUD hud_cs = hud.GetComponent<HUD>();
-
       TweenPosition tw = go.GetComponent<TweenPosition>();
 
       Vector3 from = tw.gameObject.transform.localPosition;
